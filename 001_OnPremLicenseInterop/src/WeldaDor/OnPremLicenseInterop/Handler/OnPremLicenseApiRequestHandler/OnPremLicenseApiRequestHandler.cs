@@ -30,8 +30,8 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
             multiForm.Add(new StringContent(licenseNumber), "LicenseNumber");
             multiForm.Add(new StringContent(licenseId), "LicenseId");
             multiForm.Add(new StringContent(debitorNumber), "DebitorNumber");
-            httpClient.PostAsync($"{Endpoints.BaseUrl}", multiForm).GetAwaiter().GetResult();
-            return Task.FromResult(true);
+            var response = httpClient.PostAsync($"{Endpoints.BaseUrl}", multiForm).GetAwaiter().GetResult();
+            return Task.FromResult(response.IsSuccessStatusCode);
         }
 
         public static async Task<string> DownloadLicFile(string licenseNumber, string savePath)
@@ -93,7 +93,7 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
 
     public static class Endpoints
     {
-        public static string BaseUrl = "https://lic-portal.example/api/licensemanager/";
+        public static string BaseUrl = Environment.GetEnvironmentVariable("ONPREM_LICENSE_PORTAL_URL") ?? "https://lic-portal.example/api/licensemanager/";
         public static string GetStatusUrl = BaseUrl + "/status/";
     }
 }
