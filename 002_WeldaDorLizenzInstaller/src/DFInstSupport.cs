@@ -445,8 +445,8 @@ namespace WeldaDor.Lizenz.Installer
         // -------------------------------------------------------------
         public static int GetDriveSpace(DFSetup setup, string path)
         {
-            // Always reports this fixed amount, whatever path is given.
-            return 1000000000;
+            // Free space of the drive that holds the path, in MB.
+            return (int)(new DriveInfo(Path.GetFullPath(path)).AvailableFreeSpace / (1024 * 1024));
         }
 
         // -------------------------------------------------------------
@@ -972,7 +972,7 @@ namespace WeldaDor.Lizenz.Installer
                     {
                         // An installed server binary upgrades a Client selection to Server, so the
                         // update keeps the server role.
-                        if (setup.Settings.FeatureType == DFSetupSettings.Features.Client) setup.Settings.FeatureType = DFSetupSettings.Features.Server;
+                        if (setup.Settings.FeatureType == DFSetupSettings.Features.Local) setup.Settings.FeatureType = DFSetupSettings.Features.Server;
                         setup.LogFile.Write(libServer + " gefunden.");
                         setup.Settings.InstallationType = DFSetupSettings.InstType.Update;
                     }

@@ -36,7 +36,7 @@ namespace WeldaDor.Lizenz.Installer
             }
             // For updates, the existing registry values are read before the copy so that Update
             // can start from them.
-            if (setup.Settings.InstallationType != DFSetupSettings.Type.New)
+            if (setup.Settings.InstallationType != DFSetupSettings.InstType.Install)
             {
                 //Install from Backup
                 setup.DF_Registry.Read(setup);
@@ -55,7 +55,7 @@ namespace WeldaDor.Lizenz.Installer
             reference.CopyReferenceToProgram(setup.Settings.InstallationType.ToString(), Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Manager"), set, false);
             // The status folders are copied only on a new install, so existing status data is not
             // overwritten by an update.
-            if (setup.Settings.InstallationType == DFSetupSettings.Type.New)
+            if (setup.Settings.InstallationType == DFSetupSettings.InstType.Install)
             {
                 set = "PROGRAMDATA=\"" + Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\" ";
                 reference.CopyReferenceToProgram(setup.Settings.InstallationType.ToString(), Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "ManagerStatus"), set, false);
@@ -76,7 +76,7 @@ namespace WeldaDor.Lizenz.Installer
             {
                 set = "PROGRAMFILES=\"" + Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86) + "\" ";
                 reference.CopyReferenceToProgram(setup.Settings.InstallationType.ToString(), Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Server"), set, false);
-                if (setup.Settings.InstallationType == DFSetupSettings.Type.New)
+                if (setup.Settings.InstallationType == DFSetupSettings.InstType.Install)
                 {
                     setup.LogFile.Write("Registriere Lizenzserverdienst.");
                     set = "PROGRAMDATA=\"" + Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\" ";
@@ -97,7 +97,7 @@ namespace WeldaDor.Lizenz.Installer
             DFInstSupport.SetAcl(setup, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WeldaDor"));
 
             // Registry
-            if (setup.Settings.InstallationType == DFSetupSettings.Type.New)
+            if (setup.Settings.InstallationType == DFSetupSettings.InstType.Install)
             {
                 setup.DF_Registry.Create(setup);
             }

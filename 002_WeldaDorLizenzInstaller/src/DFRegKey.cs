@@ -100,7 +100,7 @@ namespace WeldaDor.Lizenz.Installer
 
         public void AddChangeRegistryEntry(string valueName, object value)
         {
-            AddChangeRegistryEntry(valueName, value, RegistryValueKind.String);
+            AddChangeRegistryEntry(valueName, value.ToString(), RegistryValueKind.String);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace WeldaDor.Lizenz.Installer
 
         public void CreateMissing(string valueName, object value)
         {
-            CreateMissing(valueName, value, RegistryValueKind.String);
+            CreateMissing(valueName, value.ToString(), RegistryValueKind.String);
         }
         #endregion Functions for Writing Registry Entries
 
