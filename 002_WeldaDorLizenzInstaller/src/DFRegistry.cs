@@ -401,7 +401,7 @@ namespace WeldaDor.Lizenz.Installer
             // Patch_ key staged but not yet written is not seen.
             foreach (string subKey in setup.DF_Registry.RegKey_Product.GetSubKeys())
             {
-                if (subKey.StartsWith("Patch_"))
+                if (subKey.ToUpper().StartsWith("PATCH_"))
                 {
                     // Removes the whole subtree of each matching key, as DeleteSubKey clears
                     // nested keys first.
