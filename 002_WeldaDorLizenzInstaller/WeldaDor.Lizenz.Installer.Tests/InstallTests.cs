@@ -127,6 +127,26 @@ namespace WeldaDor.Lizenz.Installer.Tests
         }
 
         [Fact]
+        public void InstalledServerIsUpdatedAsServer()
+        {
+            DFSetup setup = CleanMachine();
+            RunInstaller();
+            File.WriteAllText(Path.Combine(setup.Settings.DfSYSFiles, "DFLicenseSrv.exe"), "Server");
+
+            DFSetup installed = TestEnvironment.NewSetup();
+            Assert.Equal(DFSetupSettings.Features.Server, installed.Settings.FeatureType);
+            Assert.Equal(new[] { DFSetup.SetupTypes.Server_Repair }, installed.AvailableSetupTypes.ToArray());
+
+            Assert.Equal(1, RunInstaller());
+
+            Assert.Equal("Platzhalter (stubs/payload): Lizenzserver-Dienst", File.ReadAllText(Path.Combine(setup.Settings.DfSYSFiles, "DFLicenseSrv.exe")).Trim());
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(LizenzenKey + @"\Lizenzserver"))
+            {
+                Assert.Equal("24.1.0.0", key.GetValue("Version"));
+            }
+        }
+
+        [Fact]
         public void RegistryCreateWriteReadRoundTripsAndUpdateKeepsUserValues()
         {
             TestEnvironment.ClearRegistry();

@@ -18,6 +18,9 @@ namespace WeldaDor.Lizenz.Installer
             if (Array.Exists(args, arg => arg.ToUpper() == "/SILENT"))
             {
                 setup.Settings.Silent = true;
+                // The server key exists only for the server feature, which GetInstallState may
+                // have found.
+                setup.DF_Registry = new DFRegistry(setup);
                 try
                 {
                     DFInstall.Install(null, setup);
