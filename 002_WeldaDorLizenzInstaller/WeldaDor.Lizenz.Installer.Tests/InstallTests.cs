@@ -60,7 +60,7 @@ namespace WeldaDor.Lizenz.Installer.Tests
         [Fact]
         public void WindowShowsEachLightAndBlocksInstallOnRed()
         {
-            using (MainForm form = new MainForm(CleanMachine()))
+            using (MainForm form = new MainForm(TestEnvironment.NewSetup()))
             {
                 Button install = form.Controls.OfType<Button>().Single();
                 foreach (var expected in new[] { (DFSetup.Light.Red, Color.FromArgb(220, 0, 0)), (DFSetup.Light.Yellow, Color.FromArgb(240, 200, 0)), (DFSetup.Light.Green, Color.FromArgb(0, 170, 0)), (DFSetup.Light.Grey, Color.FromArgb(220, 0, 0)) })
