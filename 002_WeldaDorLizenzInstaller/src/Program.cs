@@ -18,9 +18,6 @@ namespace WeldaDor.Lizenz.Installer
             if (Array.Exists(args, arg => arg.ToUpper() == "/SILENT"))
             {
                 setup.Settings.Silent = true;
-                // The server key exists only for the server feature, which GetInstallState may
-                // have found.
-                setup.DF_Registry = new DFRegistry(setup);
                 try
                 {
                     DFInstall.Install(null, setup);
@@ -75,6 +72,9 @@ namespace WeldaDor.Lizenz.Installer
                     setup.AvailableSetupTypes.Add(server ? DFSetup.SetupTypes.Server_Newer : DFSetup.SetupTypes.Local_Newer);
                 }
             }
+            // The server key exists only for the server feature, which GetInstallState may have
+            // found.
+            setup.DF_Registry = new DFRegistry(setup);
             setup.LogFile.Write("Installationsart: " + setup.Settings.InstallationType + " / " + setup.Settings.FeatureType);
             return setup;
         }
