@@ -57,6 +57,14 @@ namespace WeldaDor.OnPremLicenseInterop.Tests
         }
 
         [Fact]
+        public void ComSeesTheMethodsThroughAPublicInterface()
+        {
+            // With ClassInterfaceType.None a COM program reaches the methods only through the
+            // class's interface, and only a public one is exported.
+            Assert.True(Assert.Single(typeof(ComClass).GetInterfaces()).IsPublic);
+        }
+
+        [Fact]
         public void RefusedUploadGivesFalse()
         {
             string file = Path.Combine(this.folder, "ohne-nummer.lic");
@@ -66,14 +74,12 @@ namespace WeldaDor.OnPremLicenseInterop.Tests
         }
 
         [Fact]
-        public void DownloadIntoAFolderThatHoldsTheFileGivesTheError()
+        public void DownloadIntoAFolderThatHoldsTheFileGivesNothing()
         {
             this.UploadNew("L-300", "Lizenzdaten 300");
             File.WriteAllText(Path.Combine(this.folder, "L-300.lic"), "alt");
 
-            string result = this.comClass.GetDownloadLicenseFile("L-300", this.folder);
-
-            Assert.NotEqual(Path.Combine(this.folder, "L-300.lic"), result);
+            Assert.Equal(string.Empty, this.comClass.GetDownloadLicenseFile("L-300", this.folder));
             Assert.Equal("alt", File.ReadAllText(Path.Combine(this.folder, "L-300.lic")));
         }
     }

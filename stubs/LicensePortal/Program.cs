@@ -2,7 +2,6 @@
 // uploaded licence files and their delivery dates in memory, bound to 127.0.0.1 on the port given
 // as the first argument (default 5080). Base path: /api/licensemanager/.
 using System.Collections.Concurrent;
-using System.Text.RegularExpressions;
 
 var port = args.Length > 0 ? int.Parse(args[0]) : 5080;
 var builder = WebApplication.CreateBuilder();
@@ -12,14 +11,6 @@ app.Urls.Add($"http://127.0.0.1:{port}");
 
 var licenses = new ConcurrentDictionary<string, StoredLicense>();
 const string basePath = "/api/licensemanager";
-
-// GetStatusUrl is built as BaseUrl + "/status/", which gives a double slash.
-app.Use((context, next) =>
-{
-    context.Request.Path = new PathString(Regex.Replace(context.Request.Path.Value ?? "/", "/{2,}", "/"));
-    return next(context);
-});
-app.UseRouting();
 
 app.MapPost(basePath, async (HttpRequest request) =>
 {

@@ -7,7 +7,7 @@ namespace WeldaDor.OnPremLicenseInterop
     [ComVisible(true)]
     [Guid("A8A2DA77-A5E5-4BBF-ABF5-6D977F16A370")]
     [InterfaceType(ComInterfaceType.InterfaceIsDual)]
-    interface IComClass
+    public interface IComClass
     {
         string GetStatusFromLicense(string licenseNumber);
         bool UploadLicenseFile(string filePath, string licenseNumber, string licenseId, string debitornumber);

@@ -49,7 +49,7 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
             var downloadurl = apiResponse["data"]["downloadUrl"].ToString();
             var filename = apiResponse["data"]["filename"].ToString();
 
-            if (string.IsNullOrEmpty(downloadurl) && string.IsNullOrEmpty(filename))
+            if (string.IsNullOrEmpty(downloadurl) || string.IsNullOrEmpty(filename))
             {
                 return string.Empty;
             }
@@ -64,9 +64,9 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
                     await stream.CopyToAsync(fileStream);
                 }
             }
-            catch (Exception exx)
+            catch (Exception)
             {
-                return exx.Message;
+                return string.Empty;
             }
 
             return saveFilePath;
@@ -94,6 +94,6 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
     public static class Endpoints
     {
         public static string BaseUrl = Environment.GetEnvironmentVariable("ONPREM_LICENSE_PORTAL_URL") ?? "https://lic-portal.example/api/licensemanager/";
-        public static string GetStatusUrl = BaseUrl + "/status/";
+        public static string GetStatusUrl = BaseUrl + "status/";
     }
 }
