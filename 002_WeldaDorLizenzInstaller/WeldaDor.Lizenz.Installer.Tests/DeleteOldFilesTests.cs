@@ -61,6 +61,26 @@ namespace WeldaDor.Lizenz.Installer.Tests
         }
 
         [Fact]
+        public void AnEntryWhosePlaceholderHasNoValueDeletesNothing()
+        {
+            // DatabasePath is not in the registry: the entry must not become a path at the drive's root.
+            string file = Path.Combine(Path.GetPathRoot(Root), "dftest_" + Path.GetFileName(Root) + ".dll");
+            File.WriteAllText(file, "x");
+            string list = WriteList(Path.Combine(Application.StartupPath, "delete.xml"), new[] { @"%DatabasePath%\" + Path.GetFileName(file) }, new string[0]);
+            try
+            {
+                DFDeleteOldFilesAndFolders.Delete(this.setup);
+
+                Assert.True(File.Exists(file));
+            }
+            finally
+            {
+                File.Delete(list);
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void DeletePreInstallDeletesByPatternEntriesOnly()
         {
             string top = NewFile(@"Programm/Bin/a.tmp");

@@ -156,5 +156,13 @@ namespace WeldaDor.Lizenz.Installer.Tests
             Assert.True(Directory.Exists(Path.Combine(this.folder, "Patch_24.1.0.0")));
             Assert.True(Directory.Exists(Path.Combine(this.folder, "Andere")));
         }
+
+        [Fact]
+        public void PreparePatchDirectoriesWithoutAPatchPathDoesNothing()
+        {
+            DFInstSupport.PreparePatchDirectories(this.setup);
+
+            Assert.False(Directory.Exists("Patch_24.1.0.0"));
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace WeldaDor.Lizenz.Installer.Tests
@@ -12,14 +13,14 @@ namespace WeldaDor.Lizenz.Installer.Tests
         private readonly string name = "dfsl" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>
-        /// A sleep under a name of its own, so that only this test's process matches by name.
+        /// A program under a name of its own, so that only this test's process matches by name.
         /// </summary>
-        private Process StartNamedSleep(int seconds)
+        private Process StartNamed(string program, string arguments)
         {
             string exe = Path.Combine(this.folder, this.name);
-            File.Copy("/bin/sleep", exe, true);
+            File.Copy(program, exe, true);
             DFProcess.Run("chmod", "+x \"" + exe + "\"");
-            return Process.Start(new ProcessStartInfo(exe, seconds.ToString()) { UseShellExecute = false });
+            return Process.Start(new ProcessStartInfo(exe, arguments) { UseShellExecute = false });
         }
 
         [Fact]
@@ -37,7 +38,7 @@ namespace WeldaDor.Lizenz.Installer.Tests
         [Fact]
         public void TrySaveShutdownEndsTheProcessThatIsRunning()
         {
-            Process process = this.StartNamedSleep(60);
+            Process process = this.StartNamed("/bin/sleep", "60");
             Assert.True(DFProcess.IsRunning(this.setup, this.name));
             Assert.True(DFProcess.IsRunning(this.setup, this.name.ToUpper(), this.folder));
             Assert.False(DFProcess.IsRunning(this.setup, this.name, "/opt/anderswo"));
@@ -49,9 +50,32 @@ namespace WeldaDor.Lizenz.Installer.Tests
         }
 
         [Fact]
+        public void TrySaveShutdownGivesTheProgramTimeToSaveOnTheCloseRequest()
+        {
+            // Mono turns CloseMainWindow into SIGTERM; this shell takes a second to save then.
+            string saved = Path.Combine(this.folder, "gespeichert");
+            Process process = this.StartNamed("/bin/sh", "-c \"trap 'sleep 1; echo x > " + saved + "; exit 0' TERM; while true; do sleep 0.1; done\"");
+            Thread.Sleep(500);
+
+            DFProcess.TrySaveShutdown(this.setup, this.name, DFProcess.WeldaDorWindowMessage.WM_DFST_CLOSE);
+
+            Assert.True(process.WaitForExit(5000));
+            Assert.True(File.Exists(saved));
+        }
+
+        [Fact]
+        public void IsRunningWithKillGivesFalseOnceTheProcessIsKilled()
+        {
+            Process process = this.StartNamed("/bin/sleep", "60");
+
+            Assert.False(DFProcess.IsRunning(this.setup, this.name, true));
+            Assert.True(process.HasExited);
+        }
+
+        [Fact]
         public void WaitForProcessNameToExitReturnsWhenTheProcessEnds()
         {
-            Process process = this.StartNamedSleep(2);
+            Process process = this.StartNamed("/bin/sleep", "2");
 
             DFProcess.WaitForProcessNameToExit(this.setup, this.name);
 

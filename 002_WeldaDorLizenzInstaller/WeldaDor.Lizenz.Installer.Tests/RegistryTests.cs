@@ -27,6 +27,8 @@ namespace WeldaDor.Lizenz.Installer.Tests
             DFRegKey regKey = new DFRegKey(Registry.LocalMachine, subKey);
             Assert.Equal(3, regKey.ReadRegistryEntries());
 
+            regKey.AddChangeRegistryEntry("NieGeschrieben", "x");
+            regKey.DeleteRegistryEntry("NieGeschrieben");
             regKey.CreateMissing("Vorhanden", "neu");
             regKey.CreateMissing("Neu", 5, RegistryValueKind.DWord);
             regKey.DeleteRegistryEntry("Weg");

@@ -26,8 +26,8 @@ namespace WeldaDor.Lizenz.Installer
         private static string filename = Path.Combine(Application.StartupPath, "delete.xml");
         private static string regKey = @"HKEY_LOCAL_MACHINE\" + DFInstSupport.GetSoftwareRegString32bit(@"WeldaDor\GaLaBau 6.0");
         /// <summary>
-        /// Each path is null when the key or value is missing; a placeholder then gets replaced by
-        /// an empty string.
+        /// Each path is null when the key or value is missing; an entry with that placeholder then
+        /// gives null and deletes nothing.
         /// </summary>
         private static string databasePath = Registry.GetValue(regKey, "DatabasePath", null) as string;
         private static string dataPath = Registry.GetValue(regKey, "DataPath", null) as string;
@@ -53,13 +53,10 @@ namespace WeldaDor.Lizenz.Installer
             writer.Close();
         }
 
-        /// <summary>
-        /// The reader stays open if Deserialize throws.
-        /// </summary>
         private static object Deserialize(Type type, string filename)
         {
             System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(type);
-            TextReader reader = new StreamReader(filename);
+            using TextReader reader = new StreamReader(filename);
             var result = x.Deserialize(reader);
             reader.Close();
             return result;
@@ -74,19 +71,19 @@ namespace WeldaDor.Lizenz.Installer
         {
             if (s.Contains("%DatabasePath%"))
             {
-                return s.Replace("%DatabasePath%", databasePath);
+                return databasePath == null ? null : s.Replace("%DatabasePath%", databasePath);
             }
             if (s.Contains("%DataPath%"))
             {
-                return s.Replace("%DataPath%", dataPath);
+                return dataPath == null ? null : s.Replace("%DataPath%", dataPath);
             }
             if (s.Contains("%DataPathLocal%"))
             {
-                return s.Replace("%DataPathLocal%", dataPathLocal);
+                return dataPathLocal == null ? null : s.Replace("%DataPathLocal%", dataPathLocal);
             }
             if (s.Contains("%ProgramPath%"))
             {
-                return s.Replace("%ProgramPath%", programPath);
+                return programPath == null ? null : s.Replace("%ProgramPath%", programPath);
             }
             if (s.Contains("%StartMenu%"))
             {
@@ -152,8 +149,11 @@ namespace WeldaDor.Lizenz.Installer
                                 {
                                     option = SearchOption.AllDirectories;
                                 }
-                                // If the folder does not exist this throws, and every later entry
-                                // is skipped.
+                                // A missing folder has nothing to delete; the next entry follows.
+                                if (!Directory.Exists(path))
+                                {
+                                    continue;
+                                }
                                 string[] files = Directory.GetFiles(path, searchPattern, option);
                                 foreach (string file in files)
                                 {

@@ -1121,6 +1121,12 @@ namespace WeldaDor.Lizenz.Installer
                 setup.LogFile.WriteExceptionError("Fehler beim Löschen der alten Hotfix Verzeichnisse", ex);
             }
 
+            // Without a patch path in the registry there is no patch folder to prepare.
+            if (string.IsNullOrEmpty(patchPath))
+            {
+                return;
+            }
+
             string patchDir = setup.Settings.Version_Lizenzen.ToString();
             string patchPathVersion = patchPath;
 

@@ -214,7 +214,7 @@ namespace WeldaDor.Lizenz.Installer
         /// </summary>
         private static void DoSilent(string Programm, string Parameter)
         {
-            Process myProcess2 = new Process
+            using Process myProcess2 = new Process
             {
                 StartInfo =
                     {

@@ -17,8 +17,9 @@ namespace WeldaDor.Lizenz.Installer
 		}
 
 		/// <summary>
-		/// Escalates in three steps: broadcast msg to all top-level windows, then CloseMainWindow,
-		/// then Kill on whatever is still running; each step re-queries the processes by name.
+		/// Escalates in three steps: broadcast msg to all top-level windows, then CloseMainWindow
+		/// with up to 5 seconds for the program to exit, then Kill on whatever is still running;
+		/// each step re-queries the processes by name.
 		/// </summary>
 		static public void TrySaveShutdown(DFSetup setup,string processName,uint msg)
 		{
@@ -46,7 +47,7 @@ namespace WeldaDor.Lizenz.Installer
 					{
 						if(!process.HasExited)
 						{
-							try{process.CloseMainWindow();}
+							try{process.CloseMainWindow();process.WaitForExit(5000);}
 							catch(Exception x){setup.LogFile.WriteExceptionError(x);}
 						}
 					}
@@ -108,7 +109,7 @@ namespace WeldaDor.Lizenz.Installer
 		/// <summary>
 		/// Returns true at the first process whose name matches case-insensitively and, if path is
 		/// non-empty, whose main module path starts with path; with kill it returns whether it
-		/// still runs right after Kill.
+		/// still runs after Kill and a wait of up to 5 seconds.
 		/// </summary>
 		static public bool IsRunning(DFSetup setup,string processName,out string processWindowTitle,bool kill,string path)
 		{
@@ -139,6 +140,7 @@ namespace WeldaDor.Lizenz.Installer
 					if(kill)
 					{
 						process.Kill();
+						process.WaitForExit(5000);
 						if(process.HasExited){return false;}
 						else{return true;}
 					}
@@ -197,7 +199,7 @@ namespace WeldaDor.Lizenz.Installer
 		/// </summary>
 		public static int Run(ProcessStartInfo startInfo,int timeToWait)
 		{
-			Process process=new Process();
+			using Process process=new Process();
 			process.StartInfo=startInfo;
 			process.Start();
 			if(timeToWait==0)

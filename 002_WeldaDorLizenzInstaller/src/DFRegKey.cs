@@ -145,8 +145,8 @@ namespace WeldaDor.Lizenz.Installer
                 // have all flags off and are only logged, never rewritten.
                 if (registryEntries[key].RegDeleteEntry)
                 {
-                    // DeleteValue with no flag throws if the value is already absent.
-                    regKey.DeleteValue(key);
+                    // A value that is already absent is no error.
+                    regKey.DeleteValue(key, false);
                     setup.LogFile.Write("Delete Registry Entry: " + key);
                 }
                 else
@@ -250,9 +250,9 @@ namespace WeldaDor.Lizenz.Installer
 
         public String[] GetSubKeys()
         {
-            // Opens writable and never closes the handle. If the key is missing, this throws a
-            // NullReferenceException.
-            return rootKey.OpenSubKey(SubKey, true).GetSubKeyNames();
+            // The handle is closed again; a missing key has no subkeys.
+            using RegistryKey key = rootKey.OpenSubKey(SubKey, true);
+            return key == null ? new String[0] : key.GetSubKeyNames();
         }
 
 

@@ -32,7 +32,7 @@ namespace WeldaDor.Lizenz.Installer
         public static DFSetupInfoXml Deserialize(string setupInfoXml)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DFSetupInfoXml));
-            TextReader textReader = new StreamReader(setupInfoXml);
+            using TextReader textReader = new StreamReader(setupInfoXml);
             object obj = xmlSerializer.Deserialize(textReader);
             textReader.Close();
             return (DFSetupInfoXml)obj;

@@ -66,9 +66,9 @@ namespace WeldaDor.Lizenz.Installer
 						this.name=mo.Properties["Name"].Value.ToString();
 						try
 						{
-							// Compared literally with "64-Bit", so any other wording of
-							// OSArchitecture leaves X64 false.
-							if(mo.Properties["OSArchitecture"].Value.ToString()=="64-Bit"){this.x64=true;}
+							// The wording of OSArchitecture depends on the language
+							// ("64-Bit", "64-bit", "64 bits"); each one names 64.
+							if(mo.Properties["OSArchitecture"].Value.ToString().Contains("64")){this.x64=true;}
 							else{this.x64=false;}
                         }
 						catch
@@ -124,9 +124,9 @@ namespace WeldaDor.Lizenz.Installer
 				}
 				catch(Exception x)
 				{
+					setup.LogFile.WriteExceptionError(string.Format("OS={0} 64 Bit={1}",this.name,this.x64.ToString()),x);
 					this.name="Unknown";
 					this.x64=false;
-					setup.LogFile.WriteExceptionError(string.Format("OS={0} 64 Bit={1}",this.name,this.x64.ToString()),x);
 				}
 			}
 			this.servicePack=System.Environment.OSVersion.ServicePack;
