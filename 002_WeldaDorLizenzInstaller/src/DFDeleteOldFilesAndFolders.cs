@@ -58,7 +58,6 @@ namespace WeldaDor.Lizenz.Installer
             System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(type);
             using TextReader reader = new StreamReader(filename);
             var result = x.Deserialize(reader);
-            reader.Close();
             return result;
         }
 

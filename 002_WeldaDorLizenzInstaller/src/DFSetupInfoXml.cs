@@ -34,7 +34,6 @@ namespace WeldaDor.Lizenz.Installer
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DFSetupInfoXml));
             using TextReader textReader = new StreamReader(setupInfoXml);
             object obj = xmlSerializer.Deserialize(textReader);
-            textReader.Close();
             return (DFSetupInfoXml)obj;
         }
     }
