@@ -18,7 +18,7 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
             var response = await httpClient.GetAsync(Endpoints.GetStatusUrl + licenseNumber);
             string apiResponse = await response.Content.ReadAsStringAsync();
             var data = JObject.Parse(apiResponse)["data"].ToString();
-            return DateTime.TryParse(data, out DateTime result) ? data : "License not yet delivered.";
+            return DateTime.TryParse(data, out _) ? data : "License not yet delivered.";
         }
 
         public static Task<bool> UploadFile(string filePath, string licenseNumber, string licenseId, string debitorNumber)
@@ -30,7 +30,7 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
             multiForm.Add(new StringContent(licenseNumber), "LicenseNumber");
             multiForm.Add(new StringContent(licenseId), "LicenseId");
             multiForm.Add(new StringContent(debitorNumber), "DebitorNumber");
-            var response = httpClient.PostAsync($"{Endpoints.BaseUrl}", multiForm).GetAwaiter().GetResult();
+            var response = httpClient.PostAsync(Endpoints.BaseUrl, multiForm).GetAwaiter().GetResult();
             return Task.FromResult(response.IsSuccessStatusCode);
         }
 
@@ -54,7 +54,6 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
                 return string.Empty;
             }
 
-            var fileInfo = new FileInfo(filename);
             saveFilePath = Path.Combine(savePath, filename);
             try
             {
@@ -78,7 +77,7 @@ namespace WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler
             var content = new StringContent(JsonConvert.SerializeObject(DateTime.UtcNow), Encoding.UTF8, "application/json");
             var result = await httpClient.PutAsync(Endpoints.BaseUrl + licenseNumber, content);
 
-            return result.IsSuccessStatusCode ? true : false;
+            return result.IsSuccessStatusCode;
         }
 
         private static HttpClient AddDefaultRequestHeader(this HttpClient httpClient)

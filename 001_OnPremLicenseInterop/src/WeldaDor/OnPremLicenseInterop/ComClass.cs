@@ -1,6 +1,7 @@
 using WeldaDor.OnPremLicenseInterop.Handler.OnPremLicenseApiRequestHandler;
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace WeldaDor.OnPremLicenseInterop
 {
