@@ -57,8 +57,7 @@ namespace WeldaDor.Lizenz.Installer
         {
             System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(type);
             using TextReader reader = new StreamReader(filename);
-            var result = x.Deserialize(reader);
-            return result;
+            return x.Deserialize(reader);
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Text;
 
-using Date = System.TimeSpan;
 using System.Net.NetworkInformation;
 
 namespace WeldaDor.Lizenz.Installer
@@ -205,9 +204,9 @@ namespace WeldaDor.Lizenz.Installer
             RegUninstallEntry.AddChangeRegistryEntry("InstallSource", DFInstSupport.GetAssemblyStartupPath());
             RegUninstallEntry.AddChangeRegistryEntry("MajorVersion", setup.Settings.Version_Lizenzen.Major, RegistryValueKind.DWord);
             RegUninstallEntry.AddChangeRegistryEntry("MinorVersion", setup.Settings.Version_Lizenzen.Minor, RegistryValueKind.DWord);
-            RegUninstallEntry.AddChangeRegistryEntry("NoModify", (int)1, RegistryValueKind.DWord);
-            RegUninstallEntry.AddChangeRegistryEntry("NoRemove", (int)0, RegistryValueKind.DWord);
-            RegUninstallEntry.AddChangeRegistryEntry("NoRepair", (int)1, RegistryValueKind.DWord);
+            RegUninstallEntry.AddChangeRegistryEntry("NoModify", 1, RegistryValueKind.DWord);
+            RegUninstallEntry.AddChangeRegistryEntry("NoRemove", 0, RegistryValueKind.DWord);
+            RegUninstallEntry.AddChangeRegistryEntry("NoRepair", 1, RegistryValueKind.DWord);
             RegUninstallEntry.AddChangeRegistryEntry("Publisher", "WeldaDor AG");
             RegUninstallEntry.AddChangeRegistryEntry("UninstallString", Path.Combine(setup.Settings.DfProgramFiles, @"Business\DFUninstall.exe"));
             RegUninstallEntry.AddChangeRegistryEntry("URLInfoAbout", "http://www.vendor.example/");
@@ -926,7 +925,7 @@ namespace WeldaDor.Lizenz.Installer
         {
             // The Wow6432Node prefix is added only when this process is 64-bit, so the path
             // addresses the 32-bit registry view explicitly.
-            string wow6432Node = (DFInstSupport.Is64Bit() == true ? "Wow6432Node\\" : string.Empty);
+            string wow6432Node = DFInstSupport.Is64Bit() ? "Wow6432Node\\" : string.Empty;
             return @"SOFTWARE\" + wow6432Node + subKey;
         }
 

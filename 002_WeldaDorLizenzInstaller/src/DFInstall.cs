@@ -42,7 +42,7 @@ namespace WeldaDor.Lizenz.Installer
                 setup.DF_Registry.Read(setup);
             }
             // Copy Reference to Program
-            WeldaDor.SetupKernel.SetupReference reference = new WeldaDor.SetupKernel.SetupReference
+            SetupReference reference = new SetupReference
             (
                 SetupReference.DestinationProgram.DFLicenseMgr,
                 SetupReference.SetupMode.Silent,
@@ -214,7 +214,7 @@ namespace WeldaDor.Lizenz.Installer
         /// </summary>
         private static void DoSilent(string Programm, string Parameter)
         {
-            using Process myProcess2 = new Process
+            using Process process = new Process
             {
                 StartInfo =
                     {
@@ -224,8 +224,8 @@ namespace WeldaDor.Lizenz.Installer
                         UseShellExecute = false
                     }
             };
-            myProcess2.Start();
-            myProcess2.WaitForExit(5000);
+            process.Start();
+            process.WaitForExit(5000);
         }
     }
 }

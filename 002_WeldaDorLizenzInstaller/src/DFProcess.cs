@@ -30,7 +30,7 @@ namespace WeldaDor.Lizenz.Installer
 				{
 					// Broadcast reaches every top-level window, not only the named process; each
 					// unresponsive window can block up to 2000 ms.
-					SendMessageTimeout((System.IntPtr) HWND_BROADCAST,msg,System.IntPtr.Zero,System.IntPtr.Zero,
+					SendMessageTimeout(HWND_BROADCAST,msg,System.IntPtr.Zero,System.IntPtr.Zero,
 						(uint)(SendMessageTimeoutFlag.Normal),2000,System.UIntPtr.Zero);
 				}
 			}
@@ -80,20 +80,17 @@ namespace WeldaDor.Lizenz.Installer
 
 		static public bool IsRunning(DFSetup setup,string processName,string path)
 		{
-			string processWindowTitle=string.Empty;
-			return IsRunning(setup,processName,out processWindowTitle,false,path);
+			return IsRunning(setup,processName,out _,false,path);
 		}
 
 		static public bool IsRunning(DFSetup setup,string processName)
 		{
-			string processWindowTitle=string.Empty;
-			return IsRunning(setup,processName,out processWindowTitle,false);
+			return IsRunning(setup,processName,out _,false);
 		}
 
 		static public bool IsRunning(DFSetup setup,string processName,bool kill)
 		{
-			string processWindowTitle=string.Empty;
-			return IsRunning(setup,processName,out processWindowTitle,kill);
+			return IsRunning(setup,processName,out _,kill);
 		}
 
 		static public bool IsRunning(DFSetup setup,string processName,out string processWindowTitle)

@@ -33,8 +33,7 @@ namespace WeldaDor.Lizenz.Installer
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DFSetupInfoXml));
             using TextReader textReader = new StreamReader(setupInfoXml);
-            object obj = xmlSerializer.Deserialize(textReader);
-            return (DFSetupInfoXml)obj;
+            return (DFSetupInfoXml)xmlSerializer.Deserialize(textReader);
         }
     }
 
