@@ -969,7 +969,7 @@ namespace WeldaDor.Lizenz.Installer
                     string libServer = Path.Combine(destSys, "DFLicenseSrv.exe");
                     if (File.Exists(libServer))
                     {
-                        // An installed server binary upgrades a Client selection to Server, so the
+                        // An installed server binary upgrades a Local selection to Server, so the
                         // update keeps the server role.
                         if (setup.Settings.FeatureType == DFSetupSettings.Features.Local) setup.Settings.FeatureType = DFSetupSettings.Features.Server;
                         setup.LogFile.Write(libServer + " gefunden.");
