@@ -17,10 +17,15 @@ namespace WeldaDor.Lizenz.Installer.Tests
         /// </summary>
         private Process StartNamed(string program, string arguments)
         {
+            return Process.Start(new ProcessStartInfo(this.CopyNamed(program), arguments) { UseShellExecute = false });
+        }
+
+        private string CopyNamed(string program)
+        {
             string exe = Path.Combine(this.folder, this.name);
             File.Copy(program, exe, true);
             DFProcess.Run("chmod", "+x \"" + exe + "\"");
-            return Process.Start(new ProcessStartInfo(exe, arguments) { UseShellExecute = false });
+            return exe;
         }
 
         [Fact]
@@ -29,10 +34,14 @@ namespace WeldaDor.Lizenz.Installer.Tests
             Assert.Equal(3, DFProcess.Run("sh", "-c \"exit 3\""));
             Assert.Equal(4, DFProcess.Run("sh", "-c \"exit 4\"", 5000));
 
+            // A shell under this test's name, so that the test can wait for it to end: under Mono a
+            // process that ends while a later test's IsRunning lists all processes makes it throw.
+            string shell = this.CopyNamed("/bin/sh");
             Stopwatch watch = Stopwatch.StartNew();
-            Assert.Equal(0, DFProcess.Run("sh", "-c \"sleep 3; exit 5\"", 0, false));
-            Assert.Equal(0, DFProcess.Run("sh", "-c \"sleep 3; exit 5\"", 200));
+            Assert.Equal(0, DFProcess.Run(shell, "-c \"sleep 3; exit 5\"", 0, false));
+            Assert.Equal(0, DFProcess.Run(shell, "-c \"sleep 3; exit 5\"", 200));
             Assert.True(watch.ElapsedMilliseconds < 2500);
+            DFProcess.WaitForProcessNameToExit(this.setup, this.name);
         }
 
         [Fact]
